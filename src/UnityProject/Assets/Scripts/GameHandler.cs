@@ -233,6 +233,8 @@ public class GameHandler : NetworkBehaviour
 		int rand = Random.Range(0, _cardsInDeck.Count);
 		string alm = _cardsInDeck[rand];
 		_cardsInDeck.RemoveAt(rand);
+		spawnCard.cardName.Value = alm;
+		spawnCard.InitRpc(Vector3.zero);
 	}
 
 	[Rpc(SendTo.Server)]
