@@ -30,7 +30,6 @@ namespace Unity.Netcode
 
     public class NetworkClient
     {
-        public ulong ClientId;
         public NetworkObject PlayerObject;
     }
 
@@ -93,7 +92,7 @@ namespace Unity.Netcode
 
         void Connect(ulong clientId)
         {
-            var client = new NetworkClient { ClientId = clientId };
+            var client = new NetworkClient();
             ConnectedClients[clientId] = client;
             client.PlayerObject = Instantiate(PlayerPrefab).GetComponent<NetworkObject>();
             client.PlayerObject.SpawnWithOwnership(clientId);
