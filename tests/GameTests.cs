@@ -146,12 +146,14 @@ public class GameTests
         Assert.Equal(0ul, hand.isSelectedByClient.Value);
     }
 
-    [Fact]
-    public void RightClickWhileDraggingFlipsWhenAllowed()
+    [Theory]
+    [InlineData("on", false)]
+    [InlineData("off", true)]
+    public void RightClickWhileDraggingFlipsOnlyWhenAllowed(string flip, bool hidden)
     {
-        Run("name ann", "click host", "flip on", "key D", "drag HA 700 800 right");
-        Assert.False(scene.FindCard("HA").isHidden.Value);
-        Assert.True(scene.FindCard("HA").textLeftTop.gameObject.activeSelf);
+        Run("name ann", "click host", "flip " + flip, "key D", "drag HA 700 800 right");
+        Assert.Equal(hidden, scene.FindCard("HA").isHidden.Value);
+        Assert.Equal(!hidden, scene.FindCard("HA").textLeftTop.gameObject.activeSelf);
     }
 
     [Fact]
@@ -227,14 +229,6 @@ public class GameTests
         Run("name ann", "click host", "key R", "key S", "drag HA 50 50");
         Assert.Equal(new Vector3(750, 650), scene.FindCard("HA").transform.position);
         Assert.Equal(999ul, scene.FindCard("HA").isSelectedByClient.Value);
-    }
-
-    [Fact]
-    public void RightClickFlipsNothingWhenFlippingIsNotAllowed()
-    {
-        Run("name ann", "click host", "flip off", "key D", "drag HA 700 800 right");
-        Assert.True(scene.FindCard("HA").isHidden.Value);
-        Assert.False(scene.FindCard("HA").textLeftTop.gameObject.activeSelf);
     }
 
     [Fact]
