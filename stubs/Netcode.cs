@@ -14,7 +14,8 @@ namespace Unity.Netcode
 
     public class RpcAttribute : Attribute
     {
-        public RpcAttribute(SendTo target) { }
+        public SendTo target;
+        public RpcAttribute(SendTo target) { this.target = target; }
     }
 
     public class NetworkVariable<T>
@@ -38,14 +39,19 @@ namespace Unity.Netcode
         public static NetworkManager Singleton;
         public GameObject PlayerPrefab;
         public event Action<ulong> OnClientConnectedCallback;
-        public Dictionary<ulong, NetworkClient> ConnectedClients = new Dictionary<ulong, NetworkClient>();
+        public NetworkSpawnManager SpawnManager = new NetworkSpawnManager();
+        Dictionary<ulong, NetworkClient> clients = new Dictionary<ulong, NetworkClient>();
         public List<NetworkClient> ConnectedClientsList => ConnectedClients.Values.ToList();
-        public NetworkClient LocalClient => ConnectedClients[LocalClientId];
+        public NetworkClient LocalClient => clients[LocalClientId];
+
+        // Server-only: on a client, only a server RPC's body (run here as on the server) may read it.
+        public Dictionary<ulong, NetworkClient> ConnectedClients => IsServer || new System.Diagnostics.StackTrace().GetFrames()
+            .Select(f => f.GetMethod()?.GetCustomAttributes(typeof(RpcAttribute), false).FirstOrDefault() as RpcAttribute)
+            .FirstOrDefault(a => a != null)?.target == SendTo.Server ? clients : throw new InvalidOperationException("ConnectedClients should only be accessed on server.");
         public ulong LocalClientId { get; private set; }
         public bool IsHost { get; private set; }
         public bool IsServer { get; private set; }
         public bool IsClient { get; private set; }
-        internal List<NetworkObject> spawned = new List<NetworkObject>();
 
         void Awake()
         {
@@ -76,8 +82,8 @@ namespace Unity.Netcode
                 o.Spawn();
             }
             Connect(clientId);
-            foreach (NetworkBehaviour b in spawned.ToList().SelectMany(o => o.gameObject.components.OfType<NetworkBehaviour>()))
-                b.OnNetworkSessionSynchronized();
+            foreach (NetworkBehaviour b in SpawnManager.SpawnedObjectsList.ToList().SelectMany(o => o.gameObject.components.OfType<NetworkBehaviour>()))
+                Engine.Call(b, "OnNetworkSessionSynchronized");
             return true;
         }
 
@@ -85,7 +91,7 @@ namespace Unity.Netcode
         public ulong ConnectClient()
         {
             ulong clientId = 0;
-            while (ConnectedClients.ContainsKey(clientId)) clientId++;
+            while (clients.ContainsKey(clientId)) clientId++;
             Connect(clientId);
             return clientId;
         }
@@ -93,23 +99,24 @@ namespace Unity.Netcode
         void Connect(ulong clientId)
         {
             var client = new NetworkClient();
-            ConnectedClients[clientId] = client;
+            clients[clientId] = client;
             client.PlayerObject = Instantiate(PlayerPrefab).GetComponent<NetworkObject>();
+            client.PlayerObject.IsPlayerObject = true;
             client.PlayerObject.SpawnWithOwnership(clientId);
             OnClientConnectedCallback?.Invoke(clientId);
         }
 
         public void DisconnectClient(ulong clientId)
         {
-            ConnectedClients[clientId].PlayerObject.Despawn();
-            ConnectedClients.Remove(clientId);
+            clients[clientId].PlayerObject.Despawn();
+            clients.Remove(clientId);
         }
 
         // Despawns all; what was spawned from prefabs is destroyed.
         public void Shutdown()
         {
-            foreach (NetworkObject o in spawned.ToList()) o.Despawn(!o.inScene);
-            ConnectedClients.Clear();
+            foreach (NetworkObject o in SpawnManager.SpawnedObjectsList.ToList()) o.Despawn(!o.inScene);
+            clients.Clear();
             IsHost = IsServer = IsClient = false;
             LocalClientId = 0;
         }
@@ -119,7 +126,7 @@ namespace Unity.Netcode
     {
         static ulong lastId;
         public ulong NetworkObjectId, OwnerClientId;
-        public bool IsSpawned;
+        public bool IsSpawned, IsPlayerObject;
         internal bool inScene;
 
         public void Spawn() => SpawnWithOwnership(0);
@@ -129,15 +136,15 @@ namespace Unity.Netcode
             NetworkObjectId = ++lastId;
             OwnerClientId = clientId;
             IsSpawned = true;
-            NetworkManager.Singleton.spawned.Add(this);
-            foreach (NetworkBehaviour b in gameObject.components.OfType<NetworkBehaviour>()) b.OnNetworkSpawn();
+            NetworkManager.Singleton.SpawnManager.SpawnedObjectsList.Add(this);
+            foreach (NetworkBehaviour b in gameObject.components.OfType<NetworkBehaviour>()) Engine.Call(b, "OnNetworkSpawn");
         }
 
         public void Despawn(bool destroy = true)
         {
             IsSpawned = false;
-            NetworkManager.Singleton.spawned.Remove(this);
-            foreach (NetworkBehaviour b in gameObject.components.OfType<NetworkBehaviour>()) b.OnNetworkDespawn();
+            NetworkManager.Singleton.SpawnManager.SpawnedObjectsList.Remove(this);
+            foreach (NetworkBehaviour b in gameObject.components.OfType<NetworkBehaviour>()) Engine.Call(b, "OnNetworkDespawn");
             if (destroy) Destroy(gameObject);
         }
 
@@ -146,6 +153,13 @@ namespace Unity.Netcode
             transform.SetParent(parent, worldPositionStays);
             return true;
         }
+    }
+
+    public class NetworkSpawnManager
+    {
+        public List<NetworkObject> SpawnedObjectsList = new List<NetworkObject>();
+
+        public NetworkObject GetPlayerNetworkObject(ulong clientId) => SpawnedObjectsList.FirstOrDefault(o => o.IsPlayerObject && o.OwnerClientId == clientId);
     }
 
     public class NetworkBehaviour : MonoBehaviour

@@ -80,6 +80,15 @@ public class GameTests
         Assert.False(scene.screen.menuView.activeSelf);
         Assert.Equal("ann", scene.manager.LocalClient.PlayerObject.GetComponent<PlayerData>().username.Value.ToString());
         Assert.Equal("ann", SlotName(0).text);
+
+        // On this client, another player becomes ready, the host lays out and the player drops a card in their hand.
+        Run("join bob");
+        Assert.Equal("bob", SlotName(1).text);
+        Engine.Call(scene.game, "ResetGameStateRpc");
+        Engine.Call(scene.game, "SpawnAllCardsInDeckRpc");
+        Run("take bob HA", "drop bob HA hand");
+        Assert.Equal(scene.game.boardSlots[1].transform.position, scene.FindCard("HA").transform.position);
+        Assert.DoesNotContain("Exception", log.ToString());
     }
 
     [Fact]

@@ -84,7 +84,7 @@ public class Card : NetworkBehaviour, IBeginDragHandler, IDragHandler, IEndDragH
         RectTransform rect = GetComponent<RectTransform>();
         if (dropPoint == Vector2.zero)
         {
-            PlayerData playerData = NetworkManager.Singleton.ConnectedClients[sender].PlayerObject
+            PlayerData playerData = NetworkManager.Singleton.SpawnManager.GetPlayerNetworkObject(sender)
                 .GetComponent<PlayerData>();
             int player = _gameHandler.playerData.IndexOf(playerData);
             GameObject playerArea = _gameHandler.boardSlots[player];

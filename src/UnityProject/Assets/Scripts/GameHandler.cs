@@ -74,9 +74,9 @@ public class GameHandler : NetworkBehaviour
 			human.SetNameColor(screenHandler.inputName.text);
 
 			//Add the clients in the server
-			foreach (NetworkClient client in NetworkManager.Singleton.ConnectedClientsList)
+			foreach (NetworkObject client in NetworkManager.Singleton.SpawnManager.SpawnedObjectsList.Where(o => o.IsPlayerObject))
 			{
-				PlayerData foundClient = client.PlayerObject.GetComponent<PlayerData>();
+				PlayerData foundClient = client.GetComponent<PlayerData>();
 
 				if (!playerData.Contains(foundClient))
 				{
@@ -315,7 +315,7 @@ public class GameHandler : NetworkBehaviour
 		}
 
 		Debug.Log("Server said " + pName + " is ready and loaded!");
-		PlayerData foundPlayer = NetworkManager.Singleton.ConnectedClients[playerId].PlayerObject.GetComponent<PlayerData>();
+		PlayerData foundPlayer = NetworkManager.Singleton.SpawnManager.GetPlayerNetworkObject(playerId).GetComponent<PlayerData>();
 		playerData.Add(foundPlayer);
 		int listLength = playerData.IndexOf(foundPlayer);
 
@@ -333,7 +333,7 @@ public class GameHandler : NetworkBehaviour
 	{
 		Debug.Log("Adding them to board! Waiting for synchronization...");
 
-		int sitting = NetworkManager.Singleton.ConnectedClients.Count;
+		int sitting = NetworkManager.Singleton.SpawnManager.SpawnedObjectsList.Count(o => o.IsPlayerObject);
 
 		GameObject spawnPlace = boardSlots[sitting - 1];
 
