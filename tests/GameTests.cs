@@ -184,6 +184,11 @@ public class GameTests
         Assert.False(scene.game.boardSlots[1].activeSelf);
         Assert.Equal("Waiting for sync..", SlotName(1).text);
         Assert.Single(scene.game.playerData);
+
+        // A newcomer takes the freed seat, and the others keep theirs.
+        Run("join bob", "join carl", "leave bob", "join dan", "take carl S3", "drop carl S3 hand");
+        Assert.Equal(("dan", "carl"), (SlotName(1).text, SlotName(2).text));
+        Assert.Equal(scene.game.boardSlots[2].transform.position, scene.FindCard("S3").transform.position);
     }
 
     [Fact]

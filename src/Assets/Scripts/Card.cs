@@ -86,7 +86,7 @@ public class Card : NetworkBehaviour, IBeginDragHandler, IDragHandler, IEndDragH
         {
             PlayerData playerData = NetworkManager.Singleton.SpawnManager.GetPlayerNetworkObject(sender)
                 .GetComponent<PlayerData>();
-            int player = _gameHandler.playerData.IndexOf(playerData);
+            int player = _gameHandler.boardSlots.IndexOf(playerData.boardPlacement);
             GameObject playerArea = _gameHandler.boardSlots[player];
             RectTransform boardSlotTransform = playerArea.transform.GetChild(0).GetComponent<RectTransform>();
             Vector2 platform2D;

@@ -317,7 +317,7 @@ public class GameHandler : NetworkBehaviour
 		Debug.Log("Server said " + pName + " is ready and loaded!");
 		PlayerData foundPlayer = NetworkManager.Singleton.SpawnManager.GetPlayerNetworkObject(playerId).GetComponent<PlayerData>();
 		playerData.Add(foundPlayer);
-		int listLength = playerData.IndexOf(foundPlayer);
+		int listLength = boardSlots.IndexOf(foundPlayer.boardPlacement);
 
 		GameObject playerBoard = boardSlots[listLength];
 
@@ -333,9 +333,9 @@ public class GameHandler : NetworkBehaviour
 	{
 		Debug.Log("Adding them to board! Waiting for synchronization...");
 
-		int sitting = NetworkManager.Singleton.SpawnManager.SpawnedObjectsList.Count(o => o.IsPlayerObject);
+		int sitting = boardSlots.FindIndex(b => !b.activeSelf);
 
-		GameObject spawnPlace = boardSlots[sitting - 1];
+		GameObject spawnPlace = boardSlots[sitting];
 
 		spawnPlace.SetActive(true);
 		return spawnPlace;
