@@ -258,7 +258,7 @@ public class GameHandler : NetworkBehaviour
 		{
 			foreach (PlayerData client in playerData)
 			{
-				Card card = System.Linq.Enumerable.First(cards, x => x.isSelectedByClient.Value == 999);
+				Card card = cards.First(x => x.isSelectedByClient.Value == 999);
 				card.isSelectedByClient.Value = client.playerID.Value;
 				//Send card to client[x]
 				SendCardToHandRpc(client.playerID.Value, card.NetworkObjectId);
@@ -275,7 +275,7 @@ public class GameHandler : NetworkBehaviour
 		}
 
 		//Player is us!
-		Card card = System.Linq.Enumerable.First(transformWorld.GetComponentsInChildren<Card>(), x => x.NetworkObjectId == networkObjectId);
+		Card card = transformWorld.GetComponentsInChildren<Card>().First(x => x.NetworkObjectId == networkObjectId);
 		card.NotifyServerOfDropRpc(NetworkManager.Singleton.LocalClientId, new Vector2(0,0));
 
 		GameObject player = boardSlots[0];
