@@ -175,7 +175,7 @@ namespace UnityEngine
 
     public record struct Quaternion(Vector3 eulerAngles)
     {
-        public static Quaternion Euler(float x, float y, float z) => new Quaternion(new Vector3(x, y, z));
+        public static Quaternion identity => new Quaternion(Vector3.zero);
     }
 
     public record struct Rect(float x, float y, float width, float height)

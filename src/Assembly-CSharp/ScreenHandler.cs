@@ -96,7 +96,7 @@ public class ScreenHandler : MonoBehaviour
             this.rectTim.gameObject.SetActive(false);
             this.rectSimon.anchoredPosition = new Vector3(-795, 776);
             this.rectTim.anchoredPosition = new Vector3(775, -830);
-            this.rectTim.rotation = Quaternion.Euler(0, 0, 0);
+            this.rectTim.rotation = Quaternion.identity;
         }
     }
 

@@ -276,7 +276,7 @@ public class GameHandler : NetworkBehaviour
 
 		//Player is us!
 		Card card = transformWorld.GetComponentsInChildren<Card>().First(x => x.NetworkObjectId == networkObjectId);
-		card.NotifyServerOfDropRpc(NetworkManager.Singleton.LocalClientId, new Vector2(0,0));
+		card.NotifyServerOfDropRpc(NetworkManager.Singleton.LocalClientId, Vector2.zero);
 
 		GameObject player = boardSlots[0];
 		RectTransform rt = player.transform.GetChild(0).GetComponent<RectTransform>(); //Playerspawn
