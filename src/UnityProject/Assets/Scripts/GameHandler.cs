@@ -231,9 +231,9 @@ public class GameHandler : NetworkBehaviour
 
 		//Invoke random
 		int rand = Random.Range(0, _cardsInDeck.Count);
-		string alm = _cardsInDeck[rand];
+		string drawnCard = _cardsInDeck[rand];
 		_cardsInDeck.RemoveAt(rand);
-		spawnCard.cardName.Value = alm;
+		spawnCard.cardName.Value = drawnCard;
 		spawnCard.InitRpc(Vector3.zero);
 	}
 
