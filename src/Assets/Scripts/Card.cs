@@ -86,12 +86,9 @@ public class Card : NetworkBehaviour, IBeginDragHandler, IDragHandler, IEndDragH
         {
             PlayerData playerData = NetworkManager.Singleton.SpawnManager.GetPlayerNetworkObject(sender)
                 .GetComponent<PlayerData>();
-            int player = _gameHandler.boardSlots.IndexOf(playerData.boardPlacement);
-            GameObject playerArea = _gameHandler.boardSlots[player];
-            RectTransform boardSlotTransform = playerArea.transform.GetChild(0).GetComponent<RectTransform>();
+            GameObject playerArea = playerData.boardPlacement;
             Vector2 platform2D;
             RectTransformUtility.ScreenPointToLocalPointInRectangle(transform.parent as RectTransform, RectTransformUtility.WorldToScreenPoint(null, playerArea.transform.position), null, out platform2D);
-            position = boardSlotTransform.anchoredPosition;
             
             LeanTween.move(transform.GetComponent<RectTransform>(), platform2D, 0.2f).setEaseInSine();
             

@@ -279,8 +279,6 @@ public class GameHandler : NetworkBehaviour
 		card.NotifyServerOfDropRpc(NetworkManager.Singleton.LocalClientId, Vector2.zero);
 
 		GameObject player = boardSlots[0];
-		RectTransform rt = player.transform.GetChild(0).GetComponent<RectTransform>(); //Playerspawn
-																					   //From playerhandler script
 		RectTransformUtility.ScreenPointToLocalPointInRectangle(
 			transformWorld as RectTransform,
 			RectTransformUtility.WorldToScreenPoint(null, player.transform.position),
@@ -317,9 +315,8 @@ public class GameHandler : NetworkBehaviour
 		Debug.Log("Server said " + pName + " is ready and loaded!");
 		PlayerData foundPlayer = NetworkManager.Singleton.SpawnManager.GetPlayerNetworkObject(playerId).GetComponent<PlayerData>();
 		playerData.Add(foundPlayer);
-		int listLength = boardSlots.IndexOf(foundPlayer.boardPlacement);
 
-		GameObject playerBoard = boardSlots[listLength];
+		GameObject playerBoard = foundPlayer.boardPlacement;
 
 		foundPlayer.SetNameColor(pName);
 		playerBoard.GetComponentInChildren<TMP_Text>().text = pName;
@@ -333,9 +330,7 @@ public class GameHandler : NetworkBehaviour
 	{
 		Debug.Log("Adding them to board! Waiting for synchronization...");
 
-		int sitting = boardSlots.FindIndex(b => !b.activeSelf);
-
-		GameObject spawnPlace = boardSlots[sitting];
+		GameObject spawnPlace = boardSlots.Find(b => !b.activeSelf);
 
 		spawnPlace.SetActive(true);
 		return spawnPlace;
