@@ -41,7 +41,6 @@ namespace Unity.Netcode
         public event Action<ulong> OnClientConnectedCallback;
         public NetworkSpawnManager SpawnManager = new NetworkSpawnManager();
         Dictionary<ulong, NetworkClient> clients = new Dictionary<ulong, NetworkClient>();
-        public List<NetworkClient> ConnectedClientsList => ConnectedClients.Values.ToList();
         public NetworkClient LocalClient => clients[LocalClientId];
 
         // Server-only: on a client, only a server RPC's body (run here as on the server) may read it.
